@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class Buttons : MonoBehaviour
+{
+    public void ButtonStart()
+    {
+        // Scene indices follow the build order: 1 is the level, 0 the menu.
+        SceneManager.LoadScene(1);
+    }
+
+    public void ButtonMenu()
+    {
+        SceneManager.LoadScene(0);
+    }
+}
