@@ -51,6 +51,7 @@ public class PlayerController : MonoBehaviour
         // Gravity is forced to 2 at start, overriding the Rigidbody setting.
         rb.gravityScale = 2;
         anim = GetComponent<Anim>();
+        CursorEnabled(false);
     }
 
     void FixedUpdate()
@@ -140,7 +141,6 @@ public class PlayerController : MonoBehaviour
         // Holding the button repeats attacks; the isAtacked flag limits it to one at a time.
         if (Mouse.current.leftButton.isPressed && !isDash && !isAtacked)
         {
-            StartCoroutine(AttackRoutine());
             // Attacking within 1.1 seconds of the last finish continues the 1-2-3 combo; otherwise
             // it restarts at 1.
             if (timerAttack < 1.1f)
@@ -155,6 +155,8 @@ public class PlayerController : MonoBehaviour
             {
                 numAttack = 1;
             }
+            // The routine sets the animator's numAttack at once, so it starts after the count is chosen.
+            StartCoroutine(AttackRoutine());
         }
         
     }
