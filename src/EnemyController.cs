@@ -90,7 +90,6 @@ public class EnemyController : MonoBehaviour
         // Inside 6 units the enemy chases and turns to face the player.
         if (distance.magnitude <= 6)
         {
-            rb.linearVelocity = transform.TransformDirection(moveSpeed, rb.linearVelocity.y, 0);
             isStateAttack = true;
 
             if ((lookIsRight && distance.x < 0) || (!lookIsRight && distance.x > 0))
@@ -98,6 +97,8 @@ public class EnemyController : MonoBehaviour
                 lookIsRight = !lookIsRight;
                 transform.Rotate(0, 180, 0);
             }
+            // Set after the turn, so the enemy moves the way it now faces.
+            rb.linearVelocity = transform.TransformDirection(moveSpeed, rb.linearVelocity.y, 0);
         }
         else if (distance.magnitude > 5)
         {

@@ -131,8 +131,8 @@ public class GameTests
         Place(player, 33);
         Scenes.Frames(30);
         Assert.Equal(40, enemy.transform.position.x);
-        Place(player, 35);
-        Scenes.Frames(60);
+        Place(player, 34);
+        Scenes.Frames(70);
         Assert.True(enemy.transform.right.x < 0);
         Assert.InRange(enemy.transform.position.x - x, 1.9f, 2);
         Scenes.Frames(120);
