@@ -168,7 +168,7 @@ public static class Scenes
 
         var trap = Make("trap", 18, 0.5f);
         Box(trap, 1, 1, true);
-        trap.AddComponent<ActivatorTrap>().Set("damageObject", new[] { 21f, 23f }.Select(x =>
+        trap.AddComponent<ActivatorTrap>().Set("damageObject", new[] { 21f, 24f }.Select(x =>
         {
             var rock = Make("rock", x, 5.5f);
             Body(rock, RigidbodyType2D.Kinematic);
