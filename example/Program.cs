@@ -215,8 +215,9 @@ public static class Scenes
             screen.AppendLine($"camera ({camera.transform.position.x:0.00}, {camera.transform.position.y:0.00})");
         foreach (var slider in Engine.Live<Slider>())
             screen.AppendLine($"{slider.gameObject.name} {slider.value:0.00}");
-        if (Engine.Live<Image>().Count > 0)
-            screen.AppendLine("icons: " + string.Join(", ", Engine.Live<Image>().Where(i => i.enabled).Select(i => i.gameObject.name)));
+        var icons = Engine.Live<Image>();
+        if (icons.Count > 0)
+            screen.AppendLine("icons: " + string.Join(", ", icons.Where(i => i.enabled).Select(i => i.gameObject.name)));
         foreach (var text in Engine.Live<TMP_Text>())
             screen.AppendLine($"{text.gameObject.name}: {text.text}");
         foreach (var name in new[] { "menu", "hint", "win menu" })
