@@ -74,9 +74,9 @@ public class GameManager : MonoBehaviour
     public void TakeDamageFromEnemy(float takeDamage)
     {
         // Range(1, 1500) gives 1 to 1499: about a third of hits lower attack speed, a third lower
-        // strength, the rest hurt health.
+        // strength, the rest hurt health; a stat already at its floor lets the hit go on to the next.
         int random = Random.Range(1, 1500);
-        if (random < 500 && speedAttack >= 0.5f)
+        if (random < 500 && speedAttack > 0.5f)
         {
             // Attack speed floors at 0.5; the low icon shows once it is below 1.
             speedAttack -= 0.1f;
@@ -87,7 +87,7 @@ public class GameManager : MonoBehaviour
                 dexLowerIcon.enabled = true;
             }
         }
-        else if (random < 1000 && minDamage >= 0.4f)
+        else if (random < 1000 && minDamage > 0.4f)
         {
             // Strength loss cuts min by 0.1 (floor 0.4) and max by 0.4 (floor 1).
             minDamage -= 0.1f;

@@ -321,11 +321,11 @@ public class GameTests
     }
 
     [Fact]
-    public void EnemyHitsStopAtTheFloors()
+    public void EnemyHitsStopAtTheFloorsAndThenHurtHealth()
     {
-        (gm.speedAttack, gm.minDamage, gm.maxDamage, gm.currentHealth) = (0.5f, 0.4f, 1, 1);
-        for (int i = 0; i < 40; i++)
-            gm.TakeDamageFromEnemy(2);
-        Assert.Equal((0.5f, 0.4f, 1f, 0f), (gm.speedAttack, gm.minDamage, gm.maxDamage, gm.currentHealth));
+        (gm.speedAttack, gm.minDamage, gm.maxDamage) = (0.5f, 0.4f, 1);
+        for (int i = 0; i < 10; i++)
+            gm.TakeDamageFromEnemy(1);
+        Assert.Equal((0.5f, 0.4f, 1f, 5f), (gm.speedAttack, gm.minDamage, gm.maxDamage, gm.currentHealth));
     }
 }
