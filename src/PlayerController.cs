@@ -33,13 +33,13 @@ public class PlayerController : MonoBehaviour
 
     [Header("Attack info")]
     private float timerAttack;
-    private bool isAtacked;
+    private bool isAttacked;
     private int numAttack = 1;
     private float cooldownAttack = 0.9f;
 
     private bool isKicked;
     [SerializeField] private Vector2 kickedVector = new Vector2(-3, 3);
-    float kikedTimer;
+    float kickedTimer;
     float cooldownKicked = 0.3f;
 
     [Header("Animator info")]
@@ -86,18 +86,18 @@ public class PlayerController : MonoBehaviour
         Dash();
         Rotation();
         Attack();
-        KikedTime();
+        KickedTime();
     }
 
-    private void KikedTime()
+    private void KickedTime()
     {
         if (isKicked)
         {
-            kikedTimer += Time.deltaTime;
+            kickedTimer += Time.deltaTime;
             // Knockback lasts 0.3 seconds before normal control returns.
-            if (kikedTimer > cooldownKicked)
+            if (kickedTimer > cooldownKicked)
             {
-                kikedTimer = 0;
+                kickedTimer = 0;
                 isKicked = false;
                 anim.SetBoolAnim("isJump", false);
             }
@@ -138,8 +138,8 @@ public class PlayerController : MonoBehaviour
     private void Attack()
     {
         timerAttack += Time.deltaTime;
-        // Holding the button repeats attacks; the isAtacked flag limits it to one at a time.
-        if (Mouse.current.leftButton.isPressed && !isDash && !isAtacked)
+        // Holding the button repeats attacks; the isAttacked flag limits it to one at a time.
+        if (Mouse.current.leftButton.isPressed && !isDash && !isAttacked)
         {
             // Attacking within 1.1 seconds of the last finish continues the 1-2-3 combo; otherwise
             // it restarts at 1.
@@ -165,7 +165,7 @@ public class PlayerController : MonoBehaviour
     {
         // Animator speed follows attack speed during the swing and returns to 1 afterwards.
         anim.anim.speed = GameManager.instance.speedAttack;
-        isAtacked = true;
+        isAttacked = true;
         anim.SetTriggerAnim("isAttack");
         anim.SetIntAnim("numAttack", numAttack);
         // Waits a frame so the attack state length is read after the Animator switches, already
@@ -174,7 +174,7 @@ public class PlayerController : MonoBehaviour
         float attackTime = anim.anim.GetCurrentAnimatorStateInfo(0).length;
         yield return new WaitForSeconds(attackTime);
         timerAttack = 0;
-        isAtacked = false;
+        isAttacked = false;
         anim.anim.speed = 1;
     }
 
